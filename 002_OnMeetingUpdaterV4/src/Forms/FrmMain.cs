@@ -12,6 +12,7 @@ using System.Xml;
 using Ionic.Zip;
 using OnMeetingHelpers;
 using OnMeetingUpdaterV4.Helpers;
+using InternetHelper = OnMeetingUpdaterV4.Helpers.InternetHelper;
 using OnMeetingUpdaterV4.Resources.Strings;
 
 namespace OnMeetingUpdaterV4.Forms

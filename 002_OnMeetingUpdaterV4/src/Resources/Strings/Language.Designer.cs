@@ -211,7 +211,7 @@ namespace OnMeetingUpdaterV4.Resources.Strings {
         
         /// <summary>
         ///   Tìm một chuỗi được bản địa hóa tương tự như {0}.
-        ///\nNếu bạn cần trợ giúp về {1}, vui lòng gửi nội dung lỗi cho OnMeeting Support.
+        ///\nNếu bạn cần trợ giúp, vui lòng gửi nội dung lỗi cho OnMeeting Support.
         /// </summary>
         internal static string Msg_ErrorWithContent {
             get {
