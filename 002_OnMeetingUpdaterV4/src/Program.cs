@@ -16,7 +16,7 @@ namespace OnMeetingUpdaterV4
         public static string ApplicationDirectory;
         public static string ZoomApplicationDirectory;
         public static string LanguageCode;
-        public const string UrlUpdate = "https://updates.example";
+        public static string UrlUpdate => SettingManager.Get("UrlUpdate") ?? "https://updates.example";
 
 
         /// <summary>

@@ -378,7 +378,7 @@ namespace OnMeetingUpdaterV4.Forms
                 {
                     StartInfo =
                     {
-                        FileName = "OnMeeting.exe",
+                        FileName = Program.ApplicationDirectory + "OnMeeting.exe",
                         UseShellExecute = false
                     },
                     EnableRaisingEvents = true
