@@ -119,8 +119,6 @@ namespace OnMeetingHelpers
         {
             var key = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName");
             var sp = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CSDVersion");
-            // A missing value comes back as null from the registry read, not "", and would fail at
-            // StartsWith.
             if (key != "")
             {
                 return (key.StartsWith("Microsoft") ? "" : "Microsoft ") + key
@@ -138,7 +136,7 @@ namespace OnMeetingHelpers
                 if (rk == null) return "";
                 // A value of a non-string type makes the cast throw, which the catch turns into
                 // "".
-                return (string) rk.GetValue(key);
+                return (string) rk.GetValue(key, "");
             }
             catch
             {

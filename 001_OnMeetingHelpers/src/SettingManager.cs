@@ -19,7 +19,7 @@ namespace OnMeetingHelpers
             {
                 var path = applicationDirectory + "AppSettings.xml";
                 if (!File.Exists(path))
-                    throw new Exception(Resources.Strings.Language.Msg_AppSettingsNotFound);
+                    throw new Exception(string.Format(Resources.Strings.Language.Msg_AppSettingsNotFound, applicationDirectory));
 
                 var doc = new XmlDocument();
                 doc.Load(path);
@@ -43,10 +43,10 @@ namespace OnMeetingHelpers
                         Settings.Add(name, node.InnerText);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 if (throwException)
-                    throw new Exception(Resources.Strings.Language.Msg_LoadAppSettingsFailed);
+                    throw new Exception(string.Format(Resources.Strings.Language.Msg_LoadAppSettingsFailed, e.Message));
             }
         }
 
