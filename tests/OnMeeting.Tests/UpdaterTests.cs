@@ -45,10 +45,8 @@ namespace OnMeeting.Tests
             var runningApp = TestFolder.Create() + "OnMeeting";
             File.Copy("/bin/sleep", runningApp);
             var mainApp = Start(runningApp, "300");
-            Zip(Folder("app.txt"), _packages + "App.zip");
-            var sdk = Folder("sdk.txt");
-            Zip(Folder("engine.dll"), sdk + "bin.zip");
-            Zip(sdk, _packages + "SDK.zip");
+            ZipFile.CreateFromDirectory(Folder("app.txt"), _packages + "App.zip");
+            PublishSdkPackage();
 
             Start(_app + "OnMeetingUpdaterV4.exe", "app=2.0.0.0,sdk=1.5.0.0");
             WaitFor(() => ReadText(_app + "AppSettings.xml").Contains(">1.5.0.0<"));
@@ -72,9 +70,7 @@ namespace OnMeeting.Tests
         {
             StartServerAndWriteSettings();
             File.WriteAllText(_app + "app.txt", "old");
-            var sdk = Folder("sdk.txt");
-            Zip(Folder("engine.dll"), sdk + "bin.zip");
-            Zip(sdk, _packages + "SDK.zip");
+            PublishSdkPackage();
 
             Start(_app + "OnMeetingUpdaterV4.exe", "sdk=1.5.0.0");
             WaitFor(() => ReadText(_app + "AppSettings.xml").Contains(">1.5.0.0<"));
@@ -202,9 +198,12 @@ namespace OnMeeting.Tests
             return folder;
         }
 
-        private static void Zip(string folder, string zipPath)
+        /// <summary>SDK.zip holds sdk.txt and bin.zip, which holds engine.dll.</summary>
+        private void PublishSdkPackage()
         {
-            ZipFile.CreateFromDirectory(folder, zipPath);
+            var sdk = Folder("sdk.txt");
+            ZipFile.CreateFromDirectory(Folder("engine.dll"), sdk + "bin.zip");
+            ZipFile.CreateFromDirectory(sdk, _packages + "SDK.zip");
         }
 
         private static string BuildOutput(string project)
