@@ -132,11 +132,13 @@ namespace OnMeetingHelpers
         {
             try
             {
-                var rk = Registry.LocalMachine.OpenSubKey(path);
-                if (rk == null) return "";
-                // A value of a non-string type makes the cast throw, which the catch turns into
-                // "".
-                return (string) rk.GetValue(key, "");
+                using (var rk = Registry.LocalMachine.OpenSubKey(path))
+                {
+                    if (rk == null) return "";
+                    // A value of a non-string type makes the cast throw, which the catch turns into
+                    // "".
+                    return (string) rk.GetValue(key, "");
+                }
             }
             catch
             {

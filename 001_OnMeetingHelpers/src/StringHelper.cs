@@ -68,10 +68,12 @@ namespace OnMeetingHelpers
             if (string.IsNullOrEmpty(str))
                 return "";
 
-            SHA256 sha256 = SHA256.Create();
-            byte[] hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(str));
+            using (SHA256 sha256 = SHA256.Create())
+            {
+                byte[] hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(str));
 
-            return GetStringFromHash(hash);
+                return GetStringFromHash(hash);
+            }
         }
 
         public static string GenerateSha512String(this string str)
@@ -79,10 +81,12 @@ namespace OnMeetingHelpers
             if (string.IsNullOrEmpty(str))
                 return "";
 
-            var sha512 = SHA512.Create();
-            byte[] hash = sha512.ComputeHash(Encoding.UTF8.GetBytes(str));
+            using (var sha512 = SHA512.Create())
+            {
+                byte[] hash = sha512.ComputeHash(Encoding.UTF8.GetBytes(str));
 
-            return GetStringFromHash(hash);
+                return GetStringFromHash(hash);
+            }
         }
 
         private static string GetStringFromHash(byte[] hash)

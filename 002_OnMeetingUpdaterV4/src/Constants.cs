@@ -6,7 +6,7 @@ namespace OnMeetingUpdaterV4
     public class Constants
     {
         public const string Slash = @"/";
-        public const string BackSlash = @"/";
+        public const string BackSlash = @"\";
 
         public static List<LanguageModel> Languages = new List<LanguageModel>
         {

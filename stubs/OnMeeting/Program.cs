@@ -8,7 +8,7 @@ namespace OnMeeting
     {
         private static void Main()
         {
-            Console.WriteLine("OnMeeting started in " + AppDomain.CurrentDomain.BaseDirectory);
+            Console.WriteLine("OnMeeting started as " + Environment.GetCommandLineArgs()[0]);
         }
     }
 }

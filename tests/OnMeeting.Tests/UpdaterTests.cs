@@ -94,6 +94,31 @@ namespace OnMeeting.Tests
         }
 
         [Fact]
+        public void FailedAppDownload_IsLogged_AndStopsTheUpdate()
+        {
+            StartServerAndWriteSettings();
+            PublishSdkPackage();
+
+            Start(_app + "OnMeetingUpdaterV4.exe", "app=2.0.0.0,sdk=1.5.0.0");
+            WaitFor(() => Log().Contains("WebException"));
+
+            Assert.DoesNotContain(Output(), line => line.Contains("GetLinkDownloadForUpdateSdk"));
+            Assert.Equal("1.0.0.0", Setting("SDKVersion"));
+        }
+
+        [Fact]
+        public void UnreadableProtectList_StopsTheUpdate_BeforeAnythingIsDeleted()
+        {
+            File.WriteAllText(_app + "protect_file.xml", "<Items><File>AppSettings.xml</Fil");
+            File.WriteAllText(_app + "junk.txt", "old");
+
+            Start(_app + "OnMeetingUpdaterV4.exe", "app=2.0.0.0");
+            WaitFor(() => Log().Contains("FrmMain_Shown"));
+
+            Assert.True(File.Exists(_app + "junk.txt"));
+        }
+
+        [Fact]
         public void MissingAppSettings_IsLogged()
         {
             File.Delete(_app + "AppSettings.xml");

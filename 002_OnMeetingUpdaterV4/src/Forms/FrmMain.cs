@@ -95,6 +95,7 @@ namespace OnMeetingUpdaterV4.Forms
                 catch (Exception e)
                 {
                     Logger.WriteLog(e);
+                    throw;
                 }
 
             }
@@ -467,6 +468,13 @@ namespace OnMeetingUpdaterV4.Forms
 
         private void ClientOnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                Logger.WriteLog(e.Error);
+                ShowErrorAlert(Language.FrmMain_Msg_DownloadAppFailed, Application.Exit);
+                return;
+            }
+
             if (_currentstep.Equals("DOWNLOAD_APP"))
             {
                 if (_data.Contains("sdk"))
