@@ -25,7 +25,7 @@ namespace OnMeeting.Tests
 
         public UpdaterTests()
         {
-            CopyDirectory(BuildOutput("002_OnMeetingUpdaterV4/src"), _app);
+            CopyDirectory(BuildOutput("OnMeetingUpdaterV4/src"), _app);
         }
 
         public void Dispose()
