@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -32,14 +33,13 @@ namespace OnMeetingHelpers
                 {
                     // The given id itself becomes the stored value, under a file named from its
                     // MD5 hash rather than the requested name.
-                    var physicalAddress = deviceId;
                     if (!Directory.Exists(directoryPath))
                         Directory.CreateDirectory(directoryPath);
-                    fileName = "i_d_" + physicalAddress.HashMd5();
+                    fileName = "i_d_" + deviceId.HashMd5();
                     isPropertiesSettingsSave = true;
                     File.WriteAllText(directoryPath + fileName,
-                        physicalAddress.Encrypt(securityKey));
-                    return physicalAddress;
+                        deviceId.Encrypt(securityKey));
+                    return deviceId;
                 }
             }
             else
@@ -109,7 +109,7 @@ namespace OnMeetingHelpers
             return deviceId;
         }
 
-        public static string AddressBytesToString(Byte[] addressBytes)
+        public static string AddressBytesToString(byte[] addressBytes)
         {
             // Example: bytes 0A 1B become "0A:1B"; an empty array gives "".
             return string.Join(":", addressBytes.Select(b => $"{b:X2}").ToArray());
@@ -117,12 +117,12 @@ namespace OnMeetingHelpers
 
         public static string GetOsFriendlyName()
         {
-            var key = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName");
-            var sp = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CSDVersion");
-            if (key != "")
+            var productName = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName");
+            var servicePack = HKLM_GetString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CSDVersion");
+            if (productName != "")
             {
-                return (key.StartsWith("Microsoft") ? "" : "Microsoft ") + key
-                       + (sp != "" ? " " + sp : "");
+                return (productName.StartsWith("Microsoft") ? "" : "Microsoft ") + productName
+                       + (servicePack != "" ? " " + servicePack : "");
             }
 
             return "";
@@ -146,9 +146,9 @@ namespace OnMeetingHelpers
             }
         }
 
-        public static System.Collections.Generic.List<string> GetLocalIpAddresses()
+        public static List<string> GetLocalIpAddresses()
         {
-            System.Collections.Generic.List<string> ipAddrList = new System.Collections.Generic.List<string>();
+            List<string> ipAddrList = new List<string>();
             foreach (var hostAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
             {
                 // Only IPv4 addresses are kept.
@@ -163,7 +163,7 @@ namespace OnMeetingHelpers
 
         public static string GetName()
         {
-            return Environment.MachineName.ToString();
+            return Environment.MachineName;
         }
     }
 }

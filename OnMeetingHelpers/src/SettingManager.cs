@@ -85,9 +85,9 @@ namespace OnMeetingHelpers
                 foreach (var key in Settings.Keys)
                 {
                     var addNode = doc.CreateElement("add"); //Add Node
-                    var nameArt = doc.CreateAttribute("name");
-                    nameArt.Value = key;
-                    addNode.Attributes.Append(nameArt);
+                    var nameAttribute = doc.CreateAttribute("name");
+                    nameAttribute.Value = key;
+                    addNode.Attributes.Append(nameAttribute);
                     addNode.InnerText = Settings[key];
                     root.AppendChild(addNode);
                 }

@@ -23,7 +23,7 @@ namespace OnMeetingHelpers
                 {
                     // Lowercase hex, 32 characters; GetStringFromHash gives uppercase, so the two
                     // formats differ.
-                    sb.Append(t.ToString("x2").ToLower());
+                    sb.Append(t.ToString("x2"));
                 }
 
                 return sb.ToString();
@@ -109,9 +109,7 @@ namespace OnMeetingHelpers
             // "ế" becomes "e".
             var regex = new Regex(@"\p{IsCombiningDiacriticalMarks}+");
 
-            var temp = text.Normalize(NormalizationForm.FormD);
-
-            return regex.Replace(temp, string.Empty)
+            return regex.Replace(text.Normalize(NormalizationForm.FormD), string.Empty)
                 .Replace('\u0111', 'd').Replace('\u0110', 'D');
         }
 
@@ -166,7 +164,7 @@ namespace OnMeetingHelpers
                 return "";
 
             byte[] keyArray;
-            var toEncryptArray =
+            var toDecryptArray =
                 Convert.FromBase64String(str);
 
             if (useHashing)
@@ -187,7 +185,7 @@ namespace OnMeetingHelpers
 
             var cTransform = tDes.CreateDecryptor();
             var resultArray =
-                cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             tDes.Clear();
 
             return Encoding.UTF8.GetString(resultArray);
@@ -211,7 +209,7 @@ namespace OnMeetingHelpers
 
             for (int i = 0; i < length; i++)
             {
-                int randomValue = rand.Next((int) (chars.Length));
+                int randomValue = rand.Next(chars.Length);
                 result += chars[randomValue];
             }
 
