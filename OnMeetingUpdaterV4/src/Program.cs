@@ -31,7 +31,7 @@ namespace OnMeetingUpdaterV4
                 return;
             }
 
-            //Khóaa
+            //Khóa
             if (Process.GetProcessesByName("OnMeeting").Length > 1)
             {
                 Application.Exit();
@@ -39,7 +39,7 @@ namespace OnMeetingUpdaterV4
             }
 
             ApplicationDirectory = Path.GetDirectoryName(Application.ExecutablePath);
-            if (ApplicationDirectory == null || string.IsNullOrEmpty(ApplicationDirectory))
+            if (string.IsNullOrEmpty(ApplicationDirectory))
             {
                 throw new Exception(Language.Msg_AppDirectoryNotFound);
             }

@@ -70,9 +70,9 @@ namespace OnMeetingUpdaterV4.Forms
                     var directories = xmlDocument.SelectNodes("Items/Directory");
                     if (directories != null && directories.Count > 0)
                     {
-                        foreach (var directory in directories)
+                        foreach (XmlNode directory in directories)
                         {
-                            var item = (directory as XmlNode).InnerText;
+                            var item = directory.InnerText;
                             if (!string.IsNullOrEmpty(item))
                             {
                                 _protectdirectories.Add(item.ToLower());
@@ -82,9 +82,9 @@ namespace OnMeetingUpdaterV4.Forms
                     var files = xmlDocument.SelectNodes("Items/File");
                     if (files != null && files.Count > 0)
                     {
-                        foreach (var file in files)
+                        foreach (XmlNode file in files)
                         {
-                            var item = (file as XmlNode).InnerText;
+                            var item = file.InnerText;
                             if (!string.IsNullOrEmpty(item))
                             {
                                 _protectfiles.Add(item.ToLower());
@@ -136,7 +136,7 @@ namespace OnMeetingUpdaterV4.Forms
 
         private void FrmMain_Shown(object sender, EventArgs e)
         {
-            Task.Factory.StartNew(new Action(() =>
+            Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -187,17 +187,17 @@ namespace OnMeetingUpdaterV4.Forms
                         var parentPath = Path.GetDirectoryName(Program.ApplicationDirectory);
                         if (parentPath != null)
                         {
-                            var parentDictionary = new DirectoryInfo(parentPath);
-                            if (parentDictionary.Exists)
+                            var parentDirectory = new DirectoryInfo(parentPath);
+                            if (parentDirectory.Exists)
                             {
                                 #region DELETE_FILE
                                 LoadProtectItems();
 
-                                var directories = parentDictionary.GetDirectories();
+                                var directories = parentDirectory.GetDirectories();
                                 foreach (var directory in directories)
                                 {
-                                    var dictionaryName = directory.Name.ToLower();
-                                    if (!_protectdirectories.Contains(dictionaryName))
+                                    var directoryName = directory.Name.ToLower();
+                                    if (!_protectdirectories.Contains(directoryName))
                                     {
                                         try
                                         {
@@ -210,7 +210,7 @@ namespace OnMeetingUpdaterV4.Forms
                                     }
                                 }
 
-                                var files = parentDictionary.GetFiles();
+                                var files = parentDirectory.GetFiles();
                                 foreach (var file in files)
                                 {
                                     var fileName = file.Name.ToLower();
@@ -256,7 +256,7 @@ namespace OnMeetingUpdaterV4.Forms
                     }
                     #endregion
 
-                    #region INIT_TEMP_DICTIONARY
+                    #region INIT_TEMP_DIRECTORY
                     try
                     {
                         if (Directory.Exists(_tempPath))
@@ -269,7 +269,7 @@ namespace OnMeetingUpdaterV4.Forms
                     catch (Exception exception)
                     {
                         Logger.WriteLog(exception);
-                        ShowErrorAlert(string.Format(Language.Msg_ErrorWithContent, (object)exception), Application.Exit);
+                        ShowErrorAlert(string.Format(Language.Msg_ErrorWithContent, exception), Application.Exit);
                         return;
                     }
                     #endregion
@@ -288,9 +288,9 @@ namespace OnMeetingUpdaterV4.Forms
                 catch (Exception exception)
                 {
                     Logger.WriteLog(exception);
-                    ShowErrorAlert(string.Format(Language.Msg_ErrorWithContent, (object)exception), null);
+                    ShowErrorAlert(string.Format(Language.Msg_ErrorWithContent, exception), null);
                 }
-            }));
+            });
         }
 
         private void FrmMain_FormClosing(object sender, FormClosingEventArgs e)
@@ -315,7 +315,7 @@ namespace OnMeetingUpdaterV4.Forms
             SetMessage(Language.FrmMain_Msg_UnzipData);
 
             var words = _data.Split(',');
-            var list = words.Where(str => !string.IsNullOrEmpty(str) && str.Contains("="))
+            var versions = words.Where(str => !string.IsNullOrEmpty(str) && str.Contains("="))
                 .Select(str => new { Type = str.Split('=')[0], Version = str.Split('=')[1] }).ToList();
 
             try
@@ -329,10 +329,10 @@ namespace OnMeetingUpdaterV4.Forms
                         zipArchive.ExtractAll(Program.ApplicationDirectory, ExtractExistingFileAction.OverwriteSilently);
                     }
 
-                    var obj = list.FirstOrDefault(d => d.Type.Equals("app"));
-                    if (obj != null)
+                    var app = versions.FirstOrDefault(d => d.Type.Equals("app"));
+                    if (app != null)
                     {
-                        SettingManager.Set("AppVersion", obj.Version);
+                        SettingManager.Set("AppVersion", app.Version);
                     }
                 }
 
@@ -349,10 +349,10 @@ namespace OnMeetingUpdaterV4.Forms
                         zipArchive.ExtractAll(_sdkPath, ExtractExistingFileAction.OverwriteSilently);
                     }
 
-                    var obj = list.FirstOrDefault(d => d.Type.Equals("sdk"));
-                    if (obj != null)
+                    var sdk = versions.FirstOrDefault(d => d.Type.Equals("sdk"));
+                    if (sdk != null)
                     {
-                        SettingManager.Set("SDKVersion", obj.Version);
+                        SettingManager.Set("SDKVersion", sdk.Version);
                     }
                 }
 
@@ -398,7 +398,7 @@ namespace OnMeetingUpdaterV4.Forms
                 var link = InternetHelper.SendPostRequest("/LinkDownload/GetLinkDownloadForUpdateSdk", null);
                 if (string.IsNullOrEmpty(link))
                 {
-                    link = OnMeetingUpdaterV4.Program.UrlUpdate + "/Download/SDK.zip";
+                    link = Program.UrlUpdate + "/Download/SDK.zip";
                 }
                 Logger.WriteLog(link);
                 using (var webClient = new WebClient())
@@ -412,8 +412,7 @@ namespace OnMeetingUpdaterV4.Forms
                             Password = SettingManager.Get("ProxyPassword"),
                             Domain = proxyDomain
                         };
-                        var webProxy = new WebProxy() { Credentials = netCredential };
-                        webClient.Proxy = webProxy;
+                        webClient.Proxy = new WebProxy() { Credentials = netCredential };
                     }
 
                     webClient.DownloadProgressChanged += ClientOnDownloadProgressChanged;
@@ -451,8 +450,7 @@ namespace OnMeetingUpdaterV4.Forms
                             Password = SettingManager.Get("ProxyPassword"),
                             Domain = proxyDomain
                         };
-                        var webProxy = new WebProxy() { Credentials = netCredential };
-                        webClient.Proxy = webProxy;
+                        webClient.Proxy = new WebProxy() { Credentials = netCredential };
                     }
 
                     webClient.DownloadProgressChanged += ClientOnDownloadProgressChanged;

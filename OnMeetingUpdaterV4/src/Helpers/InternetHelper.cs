@@ -12,10 +12,10 @@ namespace OnMeetingUpdaterV4.Helpers
         {
             try
             {
-                var thisString = url.ToLower().Trim();
-                if (!thisString.StartsWith("http://") && !thisString.StartsWith("https://"))
+                var lowerUrl = url.ToLower().Trim();
+                if (!lowerUrl.StartsWith("http://") && !lowerUrl.StartsWith("https://"))
                 {
-                    url = OnMeetingUpdaterV4.Program.UrlUpdate + url;
+                    url = Program.UrlUpdate + url;
                 }
 
                 if (postData == null)
@@ -41,8 +41,7 @@ namespace OnMeetingUpdaterV4.Helpers
                             Password = SettingManager.Get("ProxyPassword"),
                             Domain = proxyDomain
                         };
-                        var webProxy = new WebProxy() { Credentials = netCredential };
-                        webClient.Proxy = webProxy;
+                        webClient.Proxy = new WebProxy() { Credentials = netCredential };
                     }
 
                     return Encoding.UTF8.GetString(webClient.UploadValues(url, postData));
